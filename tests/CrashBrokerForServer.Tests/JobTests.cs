@@ -1,21 +1,86 @@
 using System.IO;
+using Kies.Common.Util;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Kies.Plugin.CrashBroker.Tests
 {
     public class JobTests
     {
+        const string FTP_SERVER = "-m pyftpdlib -i 127.0.0.1 -p {0} -w -d {1} -u <FTP_USER_ID> -P <FTP_PASSWORD>";
+
+        static void PointFtpAt(int port)
+        {
+            RegistryManager.SetValue<string>(string.Empty, "FTPAddress", "127.0.0.1:" + port, RegistryValueKind.String);
+        }
+
         [Fact]
         public void CountsTheLogsWaitingOnThePC()
         {
-            string pathPC = new RegistryMgr().PATH_PC;
-            Directory.CreateDirectory(pathPC);
-            foreach (string file in Directory.GetFiles(pathPC))
-                File.Delete(file);
-            File.WriteAllText(Path.Combine(pathPC, "a.log"), "a");
-            File.WriteAllText(Path.Combine(pathPC, "b.log"), "b");
+            Plugin.PutLogsOnPC("a.log", "b.log");
 
             Assert.Equal(2, new CrashBrokerForServer().GetLogCountFromPC());
+        }
+
+        [Fact]
+        public void SendsEveryPCLogOverFtpAndBacksItUp()
+        {
+            using (LocalServer ftp = new LocalServer().Start(FTP_SERVER))
+            {
+                PointFtpAt(ftp.Port);
+                string[] logs = Plugin.PutLogsOnPC("one.log", "two.log");
+
+                RecordingObserver observer = Plugin.Send(plugin => plugin.SendLogToServer());
+
+                foreach (string log in logs)
+                {
+                    string name = Path.GetFileName(log);
+                    Assert.Equal(name, File.ReadAllText(Path.Combine(ftp.Root, "logs", name)));
+                    Assert.True(File.Exists(Path.Combine(RegistryMgr.GetPathPCBackup(), name)));
+                    Assert.False(File.Exists(log));
+                }
+                Assert.Equal(new[] { 50, 100 }, observer.Percents);
+                Assert.Equal(1, observer.Finishes);
+            }
+        }
+
+        [Fact]
+        public void StopLeavesTheFilesNotYetStarted()
+        {
+            using (LocalServer ftp = new LocalServer().Start(FTP_SERVER))
+            {
+                PointFtpAt(ftp.Port);
+                Plugin.PutLogsOnPC("one.log", "two.log");
+
+                RecordingObserver observer = Plugin.Send(plugin => plugin.SendLogToServer(), plugin => plugin.StopSendLogToServer());
+
+                Assert.Single(Directory.GetFiles(Path.Combine(ftp.Root, "logs")));
+                Assert.Equal(1, new CrashBrokerForServer().GetLogCountFromPC());
+                Assert.Equal(new[] { 50 }, observer.Percents);
+                Assert.Equal(1, observer.Finishes);
+            }
+        }
+
+        [Fact]
+        public void LogsStayOnThePCWhenNoFtpServerAnswers()
+        {
+            PointFtpAt(LocalServer.FreePort());
+            Plugin.PutLogsOnPC("one.log", "two.log");
+
+            RecordingObserver observer = Plugin.Send(plugin => plugin.SendLogToServer());
+
+            Assert.Equal(2, new CrashBrokerForServer().GetLogCountFromPC());
+            Assert.Equal(1, observer.Finishes);
+        }
+
+        [Fact]
+        public void GivesTheBadaAddressForBadaAndTheSlpAddressForEveryOtherType()
+        {
+            var plugin = new CrashBrokerForServer();
+
+            Assert.Equal("http://updates.example/crash/BadaCrashLogUpload.jsp", plugin.GetServerAddress(RegistryMgr.DeviceType.Bada));
+            foreach (RegistryMgr.DeviceType type in new[] { RegistryMgr.DeviceType.Aquila, RegistryMgr.DeviceType.SLP, RegistryMgr.DeviceType.Android, RegistryMgr.DeviceType.UNKNOWN })
+                Assert.Equal("http://updates.example/crash/CrashLogUpload.jsp", plugin.GetServerAddress(type));
         }
     }
 }

@@ -34,6 +34,16 @@ namespace Kies.Plugin.CrashBroker
         {
             PCMgr.GetInstance().setFlag(false);
         }
+
+        public void RegisterObserver(IObserver observer)
+        {
+            PCMgr.GetInstance().registerObserver(observer);
+        }
+
+        public void RemoveObserver(IObserver observer)
+        {
+            PCMgr.GetInstance().removeObserver(observer);
+        }
         #endregion
         public string GetServerAddress(RegistryMgr.DeviceType deviceType)
         {

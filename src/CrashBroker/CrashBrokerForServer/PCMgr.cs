@@ -8,7 +8,7 @@ using System.IO.Compression;
 
 namespace Kies.Plugin.CrashBroker
 {
-    class PCMgr
+    class PCMgr : IObservable
     {
 
         #region attribute
@@ -70,7 +70,10 @@ namespace Kies.Plugin.CrashBroker
         }
 
         internal void makeTransmitLogFileThread()
-        {}
+        {
+            TransmitLogFileThread = new Thread(new ThreadStart(SendPCLogFiles));
+            TransmitLogFileThread.IsBackground = true;
+        }
 
         #region search PC Log
         public int CountLogFile()
@@ -91,7 +94,35 @@ namespace Kies.Plugin.CrashBroker
             TransferCCRFileInfo acrashLog = obj as TransferCCRFileInfo;
             if (acrashLog != null && acrashLog.logFiles.Count > 0)
                 SendLogFiles(acrashLog);
+            notifyObserversOfFinish();
+        }
 
+        private void SendPCLogFiles()
+        {
+            try
+            {
+                THNRLogger.OutputDebugString("[cbr]<PCMgr> start SendPCLog(+)");
+                FileInfo[] fileInfo = new DirectoryInfo(PATH_PC).GetFiles();
+                NumberOfTotalLogs = fileInfo.Length;
+                for (int index = 0; index < fileInfo.Length && SendFlag; index++)
+                {
+                    if (FTPMgr.GetInstance().SendFile(fileInfo[index]))
+                    {
+                        string newFilePath = Path.Combine(RegistryMgr.GetPathPCBackup(), fileInfo[index].Name);
+                        if (File.Exists(newFilePath))
+                            File.Delete(newFilePath);
+
+                        File.Move(fileInfo[index].FullName, newFilePath);
+                    }
+                    notifyObservers((index + 1) * 100 / NumberOfTotalLogs, fileInfo[index].FullName);
+                }
+                THNRLogger.OutputDebugString("[cbr]<PCMgr> start SendPCLog(-)");
+            }
+            catch (Exception e)
+            {
+                THNRLogger.OutputDebugString("[cbr]<PCMgr> start SendPCLog error : " + e.Message);
+            }
+            notifyObserversOfFinish();
         }
 
         private bool SendLogFiles(TransferCCRFileInfo logFiles)
@@ -100,6 +131,7 @@ namespace Kies.Plugin.CrashBroker
             try
             {
                 THNRLogger.OutputDebugString("[cbr]<PCMgr> start SendLog(+)");
+                int sentCount = 0;
                 foreach (var logfile in logFiles.logFiles)
                 {
                     bool uploadRet = true;
@@ -134,6 +166,7 @@ namespace Kies.Plugin.CrashBroker
                             bRet = false;
                         }
                     }
+                    notifyObservers(++sentCount * 100 / logFiles.logFiles.Count, logfile);
                 }
 
                 THNRLogger.OutputDebugString("[cbr]<PCMgr> start SendLog(-)");

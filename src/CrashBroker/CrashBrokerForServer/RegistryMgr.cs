@@ -35,7 +35,7 @@ namespace Kies.Plugin.CrashBroker
 		}
 		internal static string GetFTPAddress()
 		{
-            return GetFTPAddress(DeviceType.Aquila);
+            return Kies.Common.Util.RegistryManager.GetValue(string.Empty, "FTPAddress", GetFTPAddress(DeviceType.Aquila));
 		}
 		internal static string GetFTPAddress(DeviceType deviceType)
 		{
