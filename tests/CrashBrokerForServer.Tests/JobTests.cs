@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using Kies.Common.Util;
 using Microsoft.Win32;
 using Xunit;
@@ -8,6 +11,20 @@ namespace Kies.Plugin.CrashBroker.Tests
     public class JobTests
     {
         const string FTP_SERVER = "-m pyftpdlib -i 127.0.0.1 -p {0} -w -d {1} -u <FTP_USER_ID> -P <FTP_PASSWORD>";
+
+        static readonly string CCR_SERVER = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ccr_server.py") + " {0} {1}/logs";
+
+        static string[] PutDeviceLogs(TransferCCRFileInfo logFiles, string folder, params string[] names)
+        {
+            Plugin.PutLogsOnPC();
+            Directory.CreateDirectory(folder);
+            foreach (string name in names)
+            {
+                logFiles.logFiles.Add(Path.Combine(folder, name));
+                File.WriteAllText(Path.Combine(folder, name), name);
+            }
+            return logFiles.logFiles.ToArray();
+        }
 
         static void PointFtpAt(int port)
         {
@@ -81,6 +98,48 @@ namespace Kies.Plugin.CrashBroker.Tests
             Assert.Equal("http://updates.example/crash/BadaCrashLogUpload.jsp", plugin.GetServerAddress(RegistryMgr.DeviceType.Bada));
             foreach (RegistryMgr.DeviceType type in new[] { RegistryMgr.DeviceType.Aquila, RegistryMgr.DeviceType.SLP, RegistryMgr.DeviceType.Android, RegistryMgr.DeviceType.UNKNOWN })
                 Assert.Equal("http://updates.example/crash/CrashLogUpload.jsp", plugin.GetServerAddress(type));
+        }
+
+        [Fact]
+        public void SendsADevicesLogsToTheCrashReportServerAndBacksThemUp()
+        {
+            using (LocalServer ccr = new LocalServer().Start(CCR_SERVER))
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ccr.Port);
+                RegistryManager.SetValue<string>(string.Empty, "Region", string.Empty, RegistryValueKind.String);
+                var logFiles = new TransferCCRFileInfo { IMEI = "356938035643809", modelName = "GT-I9000" };
+                string[] logs = PutDeviceLogs(logFiles, Path.Combine(ccr.Root, "device"), "one.log", "two.log");
+
+                RecordingObserver observer = Plugin.Send(plugin => plugin.SendLogToServer(logFiles));
+
+                string region = RegistryManager.GetRegionTwoLetter();
+                Assert.Equal(region, RegistryManager.GetValue(string.Empty, "Region", null));
+                foreach (string log in logs)
+                {
+                    string kept = Path.Combine(ccr.Root, "logs", Path.GetFileName(log));
+                    Assert.StartsWith(Path.GetFileName(log), File.ReadAllText(kept));
+                    Assert.Subset(new HashSet<string>(File.ReadAllLines(kept + ".fields")),
+                        new HashSet<string> { "deviceID=356938035643809", "modelName=GT-I9000", "regionCode=" + region });
+                    Assert.True(File.Exists(Path.Combine(RegistryMgr.GetPathPCBackup(), Path.GetFileName(log))));
+                    Assert.False(File.Exists(log));
+                }
+                Assert.Equal(new[] { 50, 100 }, observer.Percents);
+                Assert.Equal(1, observer.Finishes);
+            }
+        }
+
+        [Fact]
+        public void DeviceLogStaysWhenNoCrashReportServerAnswers()
+        {
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + LocalServer.FreePort());
+            var logFiles = new TransferCCRFileInfo { IMEI = "356938035643809", modelName = "GT-I9000" };
+            string[] logs = PutDeviceLogs(logFiles, Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), "one.log");
+
+            RecordingObserver observer = Plugin.Send(plugin => plugin.SendLogToServer(logFiles));
+
+            Assert.True(File.Exists(logs[0]));
+            Assert.Equal(1, observer.Finishes);
+            Directory.Delete(Path.GetDirectoryName(logs[0]), true);
         }
     }
 }

@@ -154,7 +154,7 @@ namespace Kies.Plugin.CrashBroker
                     {
                         try
                         {
-                            string newFilePath = RegistryMgr.GetPathPCBackup() + "\\" + Path.GetFileName(logfile);
+                            string newFilePath = Path.Combine(RegistryMgr.GetPathPCBackup(), Path.GetFileName(logfile));
                             if (File.Exists(newFilePath))
                                 File.Delete(newFilePath);
 
