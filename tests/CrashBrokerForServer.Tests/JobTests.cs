@@ -12,6 +12,12 @@ namespace Kies.Plugin.CrashBroker.Tests
     {
         const string FTP_SERVER = "-m pyftpdlib -i 127.0.0.1 -p {0} -w -d {1} -u <FTP_USER_ID> -P <FTP_PASSWORD>";
 
+        // PCMgr reads the region once: it starts empty in the host's settings, for the plug-in to fill.
+        static JobTests()
+        {
+            RegistryManager.SetValue<string>(string.Empty, "Region", string.Empty, RegistryValueKind.String);
+        }
+
         static readonly string CCR_SERVER = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ccr_server.py") + " {0} {1}/logs";
 
         static string[] PutDeviceLogs(TransferCCRFileInfo logFiles, string folder, params string[] names)
@@ -106,7 +112,6 @@ namespace Kies.Plugin.CrashBroker.Tests
             using (LocalServer ccr = new LocalServer().Start(CCR_SERVER))
             {
                 WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ccr.Port);
-                RegistryManager.SetValue<string>(string.Empty, "Region", string.Empty, RegistryValueKind.String);
                 var logFiles = new TransferCCRFileInfo { IMEI = "356938035643809", modelName = "GT-I9000" };
                 string[] logs = PutDeviceLogs(logFiles, Path.Combine(ccr.Root, "device"), "one.log", "two.log");
 
