@@ -20,18 +20,6 @@ namespace Kies.Plugin.CrashBroker.Tests
 
         static readonly string CCR_SERVER = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ccr_server.py") + " {0} {1}/logs";
 
-        static string[] PutDeviceLogs(TransferCCRFileInfo logFiles, string folder, params string[] names)
-        {
-            Plugin.PutLogsOnPC();
-            Directory.CreateDirectory(folder);
-            foreach (string name in names)
-            {
-                logFiles.logFiles.Add(Path.Combine(folder, name));
-                File.WriteAllText(Path.Combine(folder, name), name);
-            }
-            return logFiles.logFiles.ToArray();
-        }
-
         static void PointFtpAt(int port)
         {
             RegistryManager.SetValue<string>(string.Empty, "FTPAddress", "127.0.0.1:" + port, RegistryValueKind.String);
@@ -113,7 +101,8 @@ namespace Kies.Plugin.CrashBroker.Tests
             {
                 WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ccr.Port);
                 var logFiles = new TransferCCRFileInfo { IMEI = "356938035643809", modelName = "GT-I9000" };
-                string[] logs = PutDeviceLogs(logFiles, Path.Combine(ccr.Root, "device"), "one.log", "two.log");
+                string[] logs = Plugin.PutLogs(Path.Combine(ccr.Root, "device"), "one.log", "two.log");
+                logFiles.logFiles.AddRange(logs);
 
                 RecordingObserver observer = Plugin.Send(plugin => plugin.SendLogToServer(logFiles));
 
@@ -138,7 +127,8 @@ namespace Kies.Plugin.CrashBroker.Tests
         {
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + LocalServer.FreePort());
             var logFiles = new TransferCCRFileInfo { IMEI = "356938035643809", modelName = "GT-I9000" };
-            string[] logs = PutDeviceLogs(logFiles, Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), "one.log");
+            string[] logs = Plugin.PutLogs(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), "one.log");
+            logFiles.logFiles.AddRange(logs);
 
             RecordingObserver observer = Plugin.Send(plugin => plugin.SendLogToServer(logFiles));
 

@@ -67,19 +67,23 @@ namespace Kies.Plugin.CrashBroker.Tests
 
     static class Plugin
     {
-        // Empties the PC log folder and today's backup folder, then puts logs named after their content in the PC log folder.
         public static string[] PutLogsOnPC(params string[] names)
         {
-            string pathPC = new RegistryMgr().PATH_PC;
-            Directory.CreateDirectory(pathPC);
-            foreach (string file in Directory.GetFiles(pathPC))
+            return PutLogs(new RegistryMgr().PATH_PC, names);
+        }
+
+        // Empties the folder and today's backup folder, then puts logs named after their content in the folder.
+        public static string[] PutLogs(string folder, params string[] names)
+        {
+            Directory.CreateDirectory(folder);
+            foreach (string file in Directory.GetFiles(folder))
                 File.Delete(file);
             foreach (string file in Directory.GetFiles(RegistryMgr.GetPathPCBackup()))
                 File.Delete(file);
             var logs = new List<string>();
             foreach (string name in names)
             {
-                logs.Add(Path.Combine(pathPC, name));
+                logs.Add(Path.Combine(folder, name));
                 File.WriteAllText(logs[logs.Count - 1], name);
             }
             return logs.ToArray();
