@@ -111,9 +111,9 @@ namespace Kies.Plugin.CrashBroker.Tests
                 foreach (string log in logs)
                 {
                     string kept = Path.Combine(ccr.Root, "logs", Path.GetFileName(log));
-                    Assert.StartsWith(Path.GetFileName(log), File.ReadAllText(kept));
+                    Assert.Equal(Path.GetFileName(log), File.ReadAllText(kept));
                     Assert.Subset(new HashSet<string>(File.ReadAllLines(kept + ".fields")),
-                        new HashSet<string> { "deviceID=356938035643809", "modelName=GT-I9000", "regionCode=" + region });
+                        new HashSet<string> { "deviceID=356938035643809", "modelName=GT-I9000", "regionCode=" + region, "exceptionMessage=exceptionMessage" });
                     Assert.True(File.Exists(Path.Combine(RegistryMgr.GetPathPCBackup(), Path.GetFileName(log))));
                     Assert.False(File.Exists(log));
                 }

@@ -94,7 +94,7 @@ namespace Kies.Plugin.CrashBroker
                 }
                 fileStream.Close();
 
-                byte[] exceptionMessageBuffer = System.Text.Encoding.UTF8.GetBytes(exceptionMessage);
+                byte[] exceptionMessageBuffer = System.Text.Encoding.UTF8.GetBytes(string.Format(formdataTemplate, "exceptionMessage", exceptionMessage));
                 memStream.Write(exceptionMessageBuffer, 0, exceptionMessageBuffer.Length);
 
                 memStream.Write(boundarybytes, 0, boundarybytes.Length);
