@@ -51,7 +51,7 @@ namespace Kies.Plugin.CrashBroker
             return nvc;
         }
 
-        private string SendToCCRServer(string url, NameValueCollection reqeustParams, string exceptionFileName, string exceptionMessage)
+        private string SendToCCRServer(string url, NameValueCollection requestParams, string exceptionFileName, string exceptionMessage)
         {
             try
             {
@@ -70,9 +70,9 @@ namespace Kies.Plugin.CrashBroker
                             "\r\nContent-Disposition: form-data; name=\"{0}\";" +
                             "\r\n\r\n{1}";
 
-                foreach (string key in reqeustParams.Keys)
+                foreach (string key in requestParams.Keys)
                 {
-                    string formitem = string.Format(formdataTemplate, key, reqeustParams[key]);
+                    string formitem = string.Format(formdataTemplate, key, requestParams[key]);
                     byte[] formitembytes = System.Text.Encoding.UTF8.GetBytes(formitem);
                     memStream.Write(formitembytes, 0, formitembytes.Length);
                 }
