@@ -15,9 +15,7 @@ namespace Kies.Plugin.CrashBroker
         #region function
         public int GetLogCountFromPC()
         {
-            int logCount = -1;
-            logCount = PCMgr.GetInstance().CountLogFile();
-            return logCount;
+            return PCMgr.GetInstance().CountLogFile();
         }
 
         public void SendLogToServer()

@@ -78,14 +78,10 @@ namespace Kies.Plugin.CrashBroker
         #region search PC Log
         public int CountLogFile()
         {
-            int count = 0;
-            
             DirectoryInfo dirInfo = new DirectoryInfo(PATH_PC);
             FileInfo[] fileInfo = dirInfo.GetFiles();
 
-            count = fileInfo.Length;
-
-            return count;
+            return fileInfo.Length;
         }
         #endregion
         #region send log to server
