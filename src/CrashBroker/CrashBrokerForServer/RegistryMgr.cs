@@ -24,8 +24,8 @@ namespace Kies.Plugin.CrashBroker
 		private const string SERVER_IP_SLP = "203.0.113.10";
         private const string SERVER_IP_BADA = "203.0.113.20";
 
-        private const string Upload_SERVER_IP_SLP = @"http://updates.example/crash/CrashLogUpload.jsp";
-        private const string Upload_SERVER_IP_BADA = @"http://updates.example/crash/BadaCrashLogUpload.jsp";
+        private const string Upload_SERVER_URL_SLP = @"http://updates.example/crash/CrashLogUpload.jsp";
+        private const string Upload_SERVER_URL_BADA = @"http://updates.example/crash/BadaCrashLogUpload.jsp";
 
         public const string PATH_SETUP = "setup";
 
@@ -69,13 +69,13 @@ namespace Kies.Plugin.CrashBroker
             {
                 case DeviceType.Aquila:
                 case DeviceType.SLP:
-                    return Upload_SERVER_IP_SLP;
+                    return Upload_SERVER_URL_SLP;
 
                 case DeviceType.Bada:
-                    return Upload_SERVER_IP_BADA;
+                    return Upload_SERVER_URL_BADA;
 
                 default:
-                    return Upload_SERVER_IP_SLP;
+                    return Upload_SERVER_URL_SLP;
             }
         }
 
