@@ -8,12 +8,12 @@ using Xunit;
 
 namespace Kies.Plugin.CrashBroker.Tests
 {
-    public class JobTests
+    public class CrashBrokerForServerTests
     {
         const string FTP_SERVER = "-m pyftpdlib -i 127.0.0.1 -p {0} -w -d {1} -u <FTP_USER_ID> -P <FTP_PASSWORD>";
 
         // PCMgr reads the region once: it starts empty in the host's settings, for the plug-in to fill.
-        static JobTests()
+        static CrashBrokerForServerTests()
         {
             RegistryManager.SetValue<string>(string.Empty, "Region", string.Empty, RegistryValueKind.String);
         }
